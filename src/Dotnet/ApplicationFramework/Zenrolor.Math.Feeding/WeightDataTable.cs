@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Data;
+using Zenrolor.Maths;
+using ICSharpCode.Core;
+using Zenrolor.Basic;
+using Zenrolor.Equips;
+
+namespace Zenrolor.Math.Feeding
+{
+    /// <summary>
+    /// 工艺步骤监控中称量列表(每个工艺步骤对应的称量列表)
+    /// </summary>
+    class WeightDataTable : IMath
+    {
+        private string MixActionCacheKey = "MixAction";
+        private object NullResult = new DataTable();
+        private static int OriginalStepNum = -1;
+        private static DataTable OriginalResult = new DataTable();
+        private List<string> noFormatColumns = new List<string>();
+        private int StepLength = 40;
+        static WeightDataTable()
+        {
+            OriginalResult.TableName = "T_WeightDataTable_" + Guid.NewGuid().ToString().ToUpper();
+            OriginalResult.Columns.Clear();
+            OriginalResult.Columns.Add("ActName", typeof(string));          // 动作
+            OriginalResult.Columns.Add("JarNum", typeof(string));           // 罐次
+            OriginalResult.Columns.Add("MaterialName", typeof(string));     // 物料名称
+            OriginalResult.Columns.Add("SetWeight", typeof(float));         // 设定重量
+            OriginalResult.Columns.Add("SetUpTolerance", typeof(float));    // 设定上限误差
+            OriginalResult.Columns.Add("SetLowTolerance", typeof(float));   // 设定下限误差
+            OriginalResult.Columns.Add("RealWeight", typeof(float));        // 实际重量
+            OriginalResult.Columns.Add("RealTolerance", typeof(float));     // 实际误差
+        }
+
+        public string Caption
+        {
+            get
+            {
+                StringBuilder sb = new StringBuilder();
+                sb.Append("\t").AppendLine(StringParser.Parse(ResourceService.GetString("Zenrolor_Math_Feeding_WeightDataTable_Caption")));
+                sb.AppendLine(StringParser.Parse(ResourceService.GetString("Zenrolor_Math_Demo_Text")));
+                sb.Append("    ").Append(Name).AppendLine("(StepNumDataName)");
+                return sb.ToString();
+            }
+        }
+
+        public object Execute(string[] parameters, object[] buff, string equipBrand)
+        {
+            if (noFormatColumns.Count == 0)
+            {
+                noFormatColumns.Add("ActName");
+                noFormatColumns.Add("JarNum");
+                noFormatColumns.Add("MaterialName");
+            }
+
+            short[] destData = null;
+            if (parameters == null || parameters.Length == 0)
+            {
+                LoggingService<WeightDataTable>.Error("称量列表函数Feeding_WeightDataTable执行异常：未设置正确的参数Feeding_WeightDataTable(StepNumDataName)!");
+                return DataProcessor.FormatDataTable(OriginalResult, noFormatColumns, 3);
+            }
+
+            int currentStep = -1;
+            if (!int.TryParse(parameters[0], out currentStep))
+            {
+                int[] stepNum = null;
+                if (!Factory.Instance.Read(parameters[0], ref stepNum))
+                    return DataProcessor.FormatDataTable(OriginalResult, noFormatColumns, 3);
+                currentStep = stepNum[0];
+                LoggingService<WeightDataTable>.Error(string.Format("称量列表函数Feeding_WeightDataTable执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
+            }
+            if (currentStep == OriginalStepNum)
+                return DataProcessor.FormatDataTable(OriginalResult, noFormatColumns, 3);
+
+            try
+            {
+                OriginalStepNum = currentStep;
+
+                // 解析密炼步骤数据
+                if (parameters.Length == 1)
+                {
+                    if (buff.Length == 0 || buff.Length % StepLength != 0)
+                    {
+                        LoggingService<WeightDataTable>.Error(string.Format("称量列表函数Feeding_WeightDataTable执行异常：nodeDevice.xml中对应设备变量的长度不合法，必须>0且为{0}的倍数!", StepLength));
+                        return NullResult;
+                    }
+                    destData = new short[buff.Length];
+                    for (int i = 0; i < buff.Length; i++)
+                        destData[i] = Convert.ToInt16(buff[i]);
+                }
+
+                OriginalResult.TableName = "T_WeightDataTable_" + Guid.NewGuid().ToString().ToUpper();
+                OriginalResult.Rows.Clear();
+                for (int i = 1; i <= destData.Length / StepLength; i++)
+                {
+                    int si = 0;
+                    DataRow row = OriginalResult.NewRow();
+                    int controlWord1 = destData[(i - 1) * StepLength + si++];
+                    short[] subData = new short[22];
+                    Array.Copy(destData, (i - 1) * StepLength + si, subData, 0, subData.Length);
+                    si += subData.Length;
+                    row["MaterialName"] = DataProcessor.ToString(subData);
+
+                    int constWord1 = destData[(i - 1) * StepLength + si++];
+                    int constWord2 = destData[(i - 1) * StepLength + si++];
+                    if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        row["SetWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord1), Convert.ToInt16(constWord2));
+                    }
+                    else
+                    {
+                        row["SetWeight"] = DataProcessor.ToFloat(Convert.ToInt16(constWord1), Convert.ToInt16(constWord2));
+                    }
+
+                    int constWord3 = destData[(i - 1) * StepLength + si++];
+                    int constWord4 = destData[(i - 1) * StepLength + si++];
+                    if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        row["SetUpTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord3), Convert.ToInt16(constWord4));
+                    }
+                    else
+                    {
+                        row["SetUpTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(constWord3), Convert.ToInt16(constWord4));
+                    }
+
+                    int constWord5 = destData[(i - 1) * StepLength + si++];
+                    int constWord6 = destData[(i - 1) * StepLength + si++];
+                    if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        row["SetLowTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord5), Convert.ToInt16(constWord6));
+                    }
+                    else
+                    {
+                        row["SetLowTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(constWord5), Convert.ToInt16(constWord6));
+                    }
+
+                    int constWord7 = destData[(i - 1) * StepLength + si++];
+                    int constWord8 = destData[(i - 1) * StepLength + si++];
+                    if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        row["RealWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord7), Convert.ToInt16(constWord8));
+                    }
+                    else
+                    {
+                        row["RealWeight"] = DataProcessor.ToFloat(Convert.ToInt16(constWord7), Convert.ToInt16(constWord8));
+                    }
+
+                    int constWord9 = destData[(i - 1) * StepLength + si++];
+                    int constWord10 = destData[(i - 1) * StepLength + si++];
+                    if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        row["RealTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord9), Convert.ToInt16(constWord10));
+                    }
+                    else
+                    {
+                        row["RealTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(constWord9), Convert.ToInt16(constWord10));
+                    }
+                    OriginalResult.Rows.Add(row);
+                }
+                // 组织串料列表
+                if (currentStep >= 1)
+                {
+                    DataRow newRow = OriginalResult.NewRow();
+                    newRow.ItemArray = OriginalResult.Rows[destData.Length / StepLength - 1].ItemArray;
+                    OriginalResult.Rows.RemoveAt(destData.Length / StepLength - 1);
+                    OriginalResult.Rows.RemoveAt(currentStep - 1);
+                    OriginalResult.Rows.InsertAt(newRow, currentStep - 1);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                LoggingService<WeightDataTable>.Error("工艺步骤监控称量函数Feeding_WeightDataTable执行异常：" + ex.Message, ex);
+            }
+
+            return DataProcessor.FormatDataTable(OriginalResult, noFormatColumns, 3);
+        }
+
+        public string Name
+        {
+            get
+            {
+                return "Feeding_WeightDataTable";
+            }
+        }
+
+        public string GetMixActionCode(int actionAddress)
+        {
+            if (!CacheFactory.Instance.ContainsKey(MixActionCacheKey))
+                CacheMixAction();
+            Dictionary<int, DataRow> termList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(MixActionCacheKey);
+            if (termList == null) return string.Empty;
+            if (!termList.ContainsKey(actionAddress)) return string.Empty;
+            DataRow termRow = termList[actionAddress];
+            string result = DataProcessor.RowValue(termRow, "ActionCode", string.Empty);
+            return result;
+        }
+
+        public string GetMixActionShowName(int actionAddress)
+        {
+            if (!CacheFactory.Instance.ContainsKey(MixActionCacheKey))
+                CacheMixAction();
+            Dictionary<int, DataRow> termList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(MixActionCacheKey);
+            if (termList == null) return string.Empty;
+            if (!termList.ContainsKey(actionAddress)) return string.Empty;
+            DataRow termRow = termList[actionAddress];
+            string result = DataProcessor.RowValue(termRow, "showName", string.Empty);
+            return result;
+        }
+
+        private void CacheMixAction()
+        {
+            CacheFactory.Instance.ClearByKey(MixActionCacheKey);
+            Dictionary<int, DataRow> termList = new Dictionary<int, DataRow>();
+            CacheFactory.Instance.Cache(MixActionCacheKey, termList);
+            Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Localhost);
+            if (dbHelper == null)
+            {
+                LoggingService<WeightDataTable>.Error("缓存密炼动作异常:获取数据库连接失败!");
+                return;
+            }
+
+            string sql = "select * from PmtMixAction where DeleteFlag = '0'";
+            DataTable dtAction = dbHelper.GetDataTableBySql(sql);
+            if (dtAction != null && dtAction.Rows.Count > 0)
+            {
+                foreach (DataRow row in dtAction.Rows)
+                {
+                    int address = DataProcessor.RowValue(row, "ActionAddress", 0);
+                    termList.Add(address, row);
+                }
+            }
+        }
+    }
+}
