@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Resources;
 using ICSharpCode.Core;
 using Zenrolor.Equips;
-using Zenrolor.Math.Feeding;
 using Zenrolor.Maths;
 
 namespace Zenrolor.Math.Feeding.Example
@@ -48,14 +47,13 @@ namespace Zenrolor.Math.Feeding.Example
                 ? words.Select(w => (object)short.Parse(w)).ToArray()
                 : new object[] { input };
 
-            Type mathType = plugin.GetTypes().FirstOrDefault(t => typeof(IMath).IsAssignableFrom(t) && !t.IsAbstract
-                && ((IMath)Activator.CreateInstance(t)).Name == args[0]);
-            if (mathType == null)
+            IMath math = plugin.GetTypes().Where(t => typeof(IMath).IsAssignableFrom(t) && !t.IsAbstract)
+                .Select(t => (IMath)Activator.CreateInstance(t)).FirstOrDefault(m => m.Name == args[0]);
+            if (math == null)
             {
                 Console.WriteLine("unknown function: " + args[0]);
                 return 1;
             }
-            IMath math = (IMath)Activator.CreateInstance(mathType);
             Console.WriteLine(math.Caption);
             object result = math.Execute(parameters.ToArray(), buff, args[1]);
             DataTable table = result as DataTable;
