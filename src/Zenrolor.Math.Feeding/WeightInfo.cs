@@ -88,7 +88,6 @@ namespace Zenrolor.Math.Feeding
             }
             try
             {
-                OriginalStepNum = stepNum;
                 #region 获取PLC采集值，并进行类型转换
                 if (parameters.Length == 1)
                 {
@@ -171,6 +170,7 @@ namespace Zenrolor.Math.Feeding
                     }
                     OriginalResult.Rows.Add(weightInfoRow);
                 }
+                OriginalStepNum = stepNum;
             }
             catch (Exception ex)
             {

@@ -96,7 +96,6 @@ namespace Zenrolor.Math.Feeding
             }
             try
             {
-                OriginalStepNum = stepNum;
                 #region 获取PLC采集值，并进行类型转换
                 if (parameters.Length == 1)
                 {
@@ -190,6 +189,7 @@ namespace Zenrolor.Math.Feeding
 
                     OriginalResult.Rows.Add(weightListRow);
                 }
+                OriginalStepNum = stepNum;
             }
             catch (Exception ex)
             {

@@ -268,14 +268,29 @@ namespace Zenrolor.Math.Feeding.Tests
         }
 
         [Fact]
-        public void NoDatabaseConfigured_GivesNoNames()
+        public void NoDatabaseConfigured_GivesNoNamesUntilItIs()
         {
             try
             {
                 UseDatabase(null);
                 Assert.Equal("", Run("Feeding_MixActionName", "Siemens", Row(1, 6)));
+                Assert.Equal("", Run("Feeding_MillActionName", "Siemens", Row(1, 2)));
                 Assert.Equal("", new MixStepList().GetMixTermShowName(3));
+                Assert.Equal("", new MixStepList().GetMixActionShowName(6));
                 Assert.Equal("", new PlcPlanList().GetPlanStateName(1));
+                Assert.Equal(new[] { "" }, Column((DataTable)Run("Feeding_MixStepDataTable", "Siemens", MixStep(3, 1, 0, 5), NewStep()), "TermShowName"));
+                IMath weights = FindMath("Feeding_WeightDataTable");
+                MethodInfo actionShowName = weights.GetType().GetMethod("GetMixActionShowName");
+                Assert.Equal("", actionShowName.Invoke(weights, new object[] { 5 }));
+
+                // The database comes back: the names are loaded then, not left empty.
+                Environment.SetEnvironmentVariable("ZENROLOR_DB_Localhost", Database);
+                Environment.SetEnvironmentVariable("ZENROLOR_DB_Conn_TmpData", Database);
+                Assert.Equal("加炭黑", actionShowName.Invoke(weights, new object[] { 5 }));
+                Assert.Equal("温度到", new MixStepList().GetMixTermShowName(3));
+                Assert.Equal("运行", new PlcPlanList().GetPlanStateName(1));
+                Assert.Equal("提压砣", Run("Feeding_MixActionName", "Siemens", Row(1, 6)));
+                Assert.Equal("翻胶", Run("Feeding_MillActionName", "Siemens", Row(1, 2)));
             }
             finally
             {
@@ -306,10 +321,14 @@ namespace Zenrolor.Math.Feeding.Tests
         [InlineData("Feeding_WeightList", 40)]
         public void StepTables_RefuseABufferThatIsNotWholeRows(string name, int rowLength)
         {
-            DataTable partial = (DataTable)Run(name, "Siemens", Row(rowLength + 1, 1), NewStep());
+            string refusedStep = NewStep();
+            DataTable partial = (DataTable)Run(name, "Siemens", Row(rowLength + 1, 1), refusedStep);
+            // A refused step is not kept as decoded: a whole buffer at that step is decoded next.
+            DataTable whole = (DataTable)Run(name, "Siemens", Row(rowLength, Enumerable.Repeat((short)1, rowLength).ToArray()), refusedStep);
             DataTable empty = (DataTable)Run(name, "Siemens", new object[0], NewStep());
 
             Assert.Equal(0, partial.Rows.Count + partial.Columns.Count);
+            Assert.Equal(1, whole.Rows.Count);
             Assert.Equal(0, empty.Rows.Count + empty.Columns.Count);
         }
 

@@ -104,7 +104,6 @@ namespace Zenrolor.Math.Feeding
         {
             CacheFactory.Instance.ClearByKey(this.PlanStateCacheKey);
             Dictionary<int, DataRow> _dtConst = new Dictionary<int, DataRow>();
-            CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.PlanStateCacheKey, _dtConst);
 
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Conn_TmpData);
             if (dbHelper == null)
@@ -116,6 +115,7 @@ namespace Zenrolor.Math.Feeding
             DataTable dt = dbHelper.GetDataTableBySql(sql);
             if (dt != null && dt.Rows.Count > 0)
             {
+                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.PlanStateCacheKey, _dtConst);
                 foreach (DataRow r in dt.Rows)
                 {
                     int iConstAddress = r.RowValue<int>("ActionAddress", 0);

@@ -62,12 +62,15 @@ namespace Zenrolor.Math.Feeding
 
         public object Execute(string[] parameters, object[] buff, string equipBrand)
         {
-            noFormatColumns.Add("TermShowName");
-            noFormatColumns.Add("MixTime");
-            noFormatColumns.Add("MixTimeLimit");
-            noFormatColumns.Add("MixPower");
-            noFormatColumns.Add("MixPowerLimit");
-            noFormatColumns.Add("ActionShowName");
+            if (noFormatColumns.Count == 0)
+            {
+                noFormatColumns.Add("TermShowName");
+                noFormatColumns.Add("MixTime");
+                noFormatColumns.Add("MixTimeLimit");
+                noFormatColumns.Add("MixPower");
+                noFormatColumns.Add("MixPowerLimit");
+                noFormatColumns.Add("ActionShowName");
+            }
             short[] st16Values = null;
             // 检查参数
             if (parameters == null || parameters.Length == 0)
@@ -94,8 +97,6 @@ namespace Zenrolor.Math.Feeding
             // 解析数据
             try
             {
-                MixStepDataTable.OriginalStepNum = curStepNum;
-
                 if (parameters.Length == 1)
                 {
                     // 检查变量长度,大于0且为StepLength的倍数
@@ -255,6 +256,7 @@ namespace Zenrolor.Math.Feeding
                         OriginalResult.Rows.InsertAt(endRow, curStepNum);
                     }
                 }
+                MixStepDataTable.OriginalStepNum = curStepNum;
             }
             catch (Exception ex)
             {
@@ -273,7 +275,6 @@ namespace Zenrolor.Math.Feeding
         {
             CacheFactory.Instance.ClearByKey(this.MixTermCacheKey);
             Dictionary<int, DataRow> _dt = new Dictionary<int, DataRow>();
-            CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixTermCacheKey, _dt);
 
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Conn_TmpData);
             if (dbHelper == null)
@@ -285,6 +286,7 @@ namespace Zenrolor.Math.Feeding
             DataTable dt = dbHelper.GetDataTableBySql(sql);
             if (dt != null && dt.Rows.Count > 0)
             {
+                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixTermCacheKey, _dt);
                 foreach (DataRow r in dt.Rows)
                 {
                     int addr = r.RowValue<int>("TermAddress", 0);
@@ -357,7 +359,6 @@ namespace Zenrolor.Math.Feeding
         {
             CacheFactory.Instance.ClearByKey(this.MixActionCacheKey);
             Dictionary<int, DataRow> _dt = new Dictionary<int, DataRow>();
-            CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixActionCacheKey, _dt);
 
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Conn_TmpData);
             if (dbHelper == null)
@@ -369,6 +370,7 @@ namespace Zenrolor.Math.Feeding
             DataTable dt = dbHelper.GetDataTableBySql(sql);
             if (dt != null && dt.Rows.Count > 0)
             {
+                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixActionCacheKey, _dt);
                 foreach (DataRow r in dt.Rows)
                 {
                     int addr = r.RowValue<int>("ActionAddress", 0);

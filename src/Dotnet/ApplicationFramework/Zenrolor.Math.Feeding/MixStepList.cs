@@ -81,7 +81,6 @@ namespace Zenrolor.Math.Feeding
 
             try
             {
-                OriginalStepNum = currentStep;
                 if (parameters.Length == 1)  // 解析密炼步骤数据
                 {
                     if (buff.Length == 0 || buff.Length % StepLength != 0)
@@ -142,6 +141,7 @@ namespace Zenrolor.Math.Feeding
                     row["MixEnergyLimit"] = destData[(i - 1) * StepLength + si++];
                     OriginalResult.Rows.Add(row);
                 }
+                OriginalStepNum = currentStep;
             }
             catch (System.Exception ex)
             {
@@ -179,7 +179,6 @@ namespace Zenrolor.Math.Feeding
         {
             CacheFactory.Instance.ClearByKey(MixTermCacheKey);
             Dictionary<int, DataRow> termList = new Dictionary<int, DataRow>();
-            CacheFactory.Instance.Cache(MixTermCacheKey, termList);
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Localhost);
             if (dbHelper == null)
             {
@@ -191,6 +190,7 @@ namespace Zenrolor.Math.Feeding
             DataTable dtTerm = dbHelper.GetDataTableBySql(sql);
             if (dtTerm != null && dtTerm.Rows.Count > 0)
             {
+                CacheFactory.Instance.Cache(MixTermCacheKey, termList);
                 foreach (DataRow row in dtTerm.Rows)
                 {
                     int address = DataProcessor.RowValue(row, "TermAddress", 0);
@@ -227,7 +227,6 @@ namespace Zenrolor.Math.Feeding
         {
             CacheFactory.Instance.ClearByKey(MixActionCacheKey);
             Dictionary<int, DataRow> actionList = new Dictionary<int, DataRow>();
-            CacheFactory.Instance.Cache(MixActionCacheKey, actionList);
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Localhost);
             if (dbHelper == null)
             {
@@ -239,6 +238,7 @@ namespace Zenrolor.Math.Feeding
             DataTable dtAction = dbHelper.GetDataTableBySql(sql);
             if (dtAction != null && dtAction.Rows.Count > 0)
             {
+                CacheFactory.Instance.Cache(MixActionCacheKey, actionList);
                 foreach (DataRow row in dtAction.Rows)
                 {
                     int address = DataProcessor.RowValue(row, "ActionAddress", 0);

@@ -153,7 +153,6 @@ namespace Zenrolor.Math.Feeding
         {
             CacheFactory.Instance.ClearByKey(PlanStateCacheKey);
             Dictionary<int, DataRow> stateList = new Dictionary<int, DataRow>();
-            CacheFactory.Instance.Cache(PlanStateCacheKey, stateList);
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Localhost);
             if (dbHelper == null)
             {
@@ -165,6 +164,7 @@ namespace Zenrolor.Math.Feeding
             DataTable dtState = dbHelper.GetDataTableBySql(sql);
             if (dtState != null && dtState.Rows.Count > 0)
             {
+                CacheFactory.Instance.Cache(PlanStateCacheKey, stateList);
                 foreach (DataRow row in dtState.Rows)
                 {
                     int code = DataProcessor.RowValue(row, "ItemCode", 0);

@@ -76,8 +76,6 @@ namespace Zenrolor.Math.Feeding
 
             try
             {
-                OriginalStepNum = currentStep;
-
                 // 解析密炼步骤数据
                 if (parameters.Length == 1)
                 {
@@ -168,6 +166,7 @@ namespace Zenrolor.Math.Feeding
                     OriginalResult.Rows.RemoveAt(currentStep - 1);
                     OriginalResult.Rows.InsertAt(newRow, currentStep - 1);
                 }
+                OriginalStepNum = currentStep;
             }
             catch (System.Exception ex)
             {
@@ -213,7 +212,6 @@ namespace Zenrolor.Math.Feeding
         {
             CacheFactory.Instance.ClearByKey(MixActionCacheKey);
             Dictionary<int, DataRow> termList = new Dictionary<int, DataRow>();
-            CacheFactory.Instance.Cache(MixActionCacheKey, termList);
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Localhost);
             if (dbHelper == null)
             {
@@ -225,6 +223,7 @@ namespace Zenrolor.Math.Feeding
             DataTable dtAction = dbHelper.GetDataTableBySql(sql);
             if (dtAction != null && dtAction.Rows.Count > 0)
             {
+                CacheFactory.Instance.Cache(MixActionCacheKey, termList);
                 foreach (DataRow row in dtAction.Rows)
                 {
                     int address = DataProcessor.RowValue(row, "ActionAddress", 0);
