@@ -113,9 +113,12 @@ namespace Zenrolor.Math.Feeding
             }
             string sql = @"select * from PmtMixAction ";
             DataTable dt = dbHelper.GetDataTableBySql(sql);
-            if (dt != null && dt.Rows.Count > 0)
+            if (dt != null)
             {
                 CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.PlanStateCacheKey, _dtConst);
+            }
+            if (dt != null && dt.Rows.Count > 0)
+            {
                 foreach (DataRow r in dt.Rows)
                 {
                     int iConstAddress = r.RowValue<int>("ActionAddress", 0);

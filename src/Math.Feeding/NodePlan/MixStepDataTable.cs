@@ -284,9 +284,12 @@ namespace Zenrolor.Math.Feeding
             }
             string sql = @"select * from PmtMixTerm where DeleteFlag = '0'";
             DataTable dt = dbHelper.GetDataTableBySql(sql);
-            if (dt != null && dt.Rows.Count > 0)
+            if (dt != null)
             {
                 CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixTermCacheKey, _dt);
+            }
+            if (dt != null && dt.Rows.Count > 0)
+            {
                 foreach (DataRow r in dt.Rows)
                 {
                     int addr = r.RowValue<int>("TermAddress", 0);
@@ -368,9 +371,12 @@ namespace Zenrolor.Math.Feeding
             }
             string sql = @"select * from PmtMixAction where DeleteFlag = '0'";
             DataTable dt = dbHelper.GetDataTableBySql(sql);
-            if (dt != null && dt.Rows.Count > 0)
+            if (dt != null)
             {
                 CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixActionCacheKey, _dt);
+            }
+            if (dt != null && dt.Rows.Count > 0)
+            {
                 foreach (DataRow r in dt.Rows)
                 {
                     int addr = r.RowValue<int>("ActionAddress", 0);

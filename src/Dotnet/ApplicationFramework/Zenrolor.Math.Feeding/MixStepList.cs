@@ -188,9 +188,10 @@ namespace Zenrolor.Math.Feeding
 
             string sql = "select * from PmtMixTerm where DeleteFlag = '0'";
             DataTable dtTerm = dbHelper.GetDataTableBySql(sql);
+            if (dtTerm != null)
+                CacheFactory.Instance.Cache(MixTermCacheKey, termList);
             if (dtTerm != null && dtTerm.Rows.Count > 0)
             {
-                CacheFactory.Instance.Cache(MixTermCacheKey, termList);
                 foreach (DataRow row in dtTerm.Rows)
                 {
                     int address = DataProcessor.RowValue(row, "TermAddress", 0);
@@ -236,9 +237,10 @@ namespace Zenrolor.Math.Feeding
 
             string sql = "select * from PmtMixAction where DeleteFlag = '0'";
             DataTable dtAction = dbHelper.GetDataTableBySql(sql);
+            if (dtAction != null)
+                CacheFactory.Instance.Cache(MixActionCacheKey, actionList);
             if (dtAction != null && dtAction.Rows.Count > 0)
             {
-                CacheFactory.Instance.Cache(MixActionCacheKey, actionList);
                 foreach (DataRow row in dtAction.Rows)
                 {
                     int address = DataProcessor.RowValue(row, "ActionAddress", 0);

@@ -162,9 +162,10 @@ namespace Zenrolor.Math.Feeding
 
             string sql = "select * from SysCode where TypeID = 'PlanState'";
             DataTable dtState = dbHelper.GetDataTableBySql(sql);
+            if (dtState != null)
+                CacheFactory.Instance.Cache(PlanStateCacheKey, stateList);
             if (dtState != null && dtState.Rows.Count > 0)
             {
-                CacheFactory.Instance.Cache(PlanStateCacheKey, stateList);
                 foreach (DataRow row in dtState.Rows)
                 {
                     int code = DataProcessor.RowValue(row, "ItemCode", 0);

@@ -221,9 +221,10 @@ namespace Zenrolor.Math.Feeding
 
             string sql = "select * from PmtMixAction where DeleteFlag = '0'";
             DataTable dtAction = dbHelper.GetDataTableBySql(sql);
+            if (dtAction != null)
+                CacheFactory.Instance.Cache(MixActionCacheKey, termList);
             if (dtAction != null && dtAction.Rows.Count > 0)
             {
-                CacheFactory.Instance.Cache(MixActionCacheKey, termList);
                 foreach (DataRow row in dtAction.Rows)
                 {
                     int address = DataProcessor.RowValue(row, "ActionAddress", 0);
