@@ -11,8 +11,7 @@ namespace Zenrolor.Math.Feeding
 {
     class MillActionName :  IMath
     {
-        private string PlanStateCacheKey = "MillActionAddress";
-        private static string OriginalResult = string.Empty;
+        private string MillActionCacheKey = "MillActionAddress";
         private object NullResult = "NULL";
         private static int TotalLength = 1;
 
@@ -48,12 +47,12 @@ namespace Zenrolor.Math.Feeding
                     st16Values[ii] = System.Convert.ToInt16(buff[ii]);
                 }
 
-                // 开炼计划状态
+                // 开炼动作名称
 
-                string planStateName = GetPlanStateName(st16Values[buff.Length - 1]);
+                string actionShowName = GetMillActionShowName(st16Values[buff.Length - 1]);
 
                 // 返回解析数据
-                return planStateName;
+                return actionShowName;
             }
             catch (Exception ex)
             {
@@ -72,25 +71,25 @@ namespace Zenrolor.Math.Feeding
 
         #endregion
 
-        public string GetPlanStateName(int planState)
+        public string GetMillActionShowName(int actionAddress)
         {
-            if (!CacheFactory.Instance.ContainsKey(this.PlanStateCacheKey))
+            if (!CacheFactory.Instance.ContainsKey(this.MillActionCacheKey))
             {
-                CachePlanState();
+                CacheMillAction();
             }
 
-            Dictionary<int, DataRow> _dtConst = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.PlanStateCacheKey);
-            if (_dtConst == null)
-            {
-                return string.Empty;
-            }
-
-            if (!_dtConst.ContainsKey(planState))
+            Dictionary<int, DataRow> actionList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MillActionCacheKey);
+            if (actionList == null)
             {
                 return string.Empty;
             }
 
-            DataRow dr = _dtConst[planState];
+            if (!actionList.ContainsKey(actionAddress))
+            {
+                return string.Empty;
+            }
+
+            DataRow dr = actionList[actionAddress];
             //当PLC常数在缓存中时，使用地址所对应的别名
             string newValue = dr.RowValue("ShowName", string.Empty);
             return newValue;
@@ -100,10 +99,10 @@ namespace Zenrolor.Math.Feeding
         /// 缓存【开炼动作地址】和【开炼动作别称】
         /// 缓存PLC常数点位地址和开炼动作别称
         /// </summary>
-        private void CachePlanState()
+        private void CacheMillAction()
         {
-            CacheFactory.Instance.ClearByKey(this.PlanStateCacheKey);
-            Dictionary<int, DataRow> _dtConst = new Dictionary<int, DataRow>();
+            CacheFactory.Instance.ClearByKey(this.MillActionCacheKey);
+            Dictionary<int, DataRow> actionList = new Dictionary<int, DataRow>();
 
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Conn_TmpData);
             if (dbHelper == null)
@@ -115,14 +114,14 @@ namespace Zenrolor.Math.Feeding
             DataTable dt = dbHelper.GetDataTableBySql(sql);
             if (dt != null)
             {
-                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.PlanStateCacheKey, _dtConst);
+                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MillActionCacheKey, actionList);
             }
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow r in dt.Rows)
                 {
-                    int iConstAddress = r.RowValue<int>("ActionAddress", 0);
-                    _dtConst.Add(iConstAddress, r);
+                    int actionAddress = r.RowValue<int>("ActionAddress", 0);
+                    actionList.Add(actionAddress, r);
                 }
             }
         }
