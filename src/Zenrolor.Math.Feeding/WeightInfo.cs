@@ -122,51 +122,51 @@ namespace Zenrolor.Math.Feeding
                     Int16 weightL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightInfoRow["SetWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(weightH), Convert.ToInt16(weightL));
+                        weightInfoRow["SetWeight"] = DataProcessor.ToSiemensFloat(weightH, weightL);
                     }
                     else
                     {
-                        weightInfoRow["SetWeight"] = DataProcessor.ToFloat(Convert.ToInt16(weightH), Convert.ToInt16(weightL));
+                        weightInfoRow["SetWeight"] = DataProcessor.ToFloat(weightH, weightL);
                     }
                     Int16 setUpTorlH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 setUpTorlL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightInfoRow["SetUpTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(setUpTorlH), Convert.ToInt16(setUpTorlL));
+                        weightInfoRow["SetUpTolerance"] = DataProcessor.ToSiemensFloat(setUpTorlH, setUpTorlL);
                     }
                     else
                     {
-                        weightInfoRow["SetUpTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(setUpTorlH), Convert.ToInt16(setUpTorlL));
+                        weightInfoRow["SetUpTolerance"] = DataProcessor.ToFloat(setUpTorlH, setUpTorlL);
                     }
                     Int16 setLowTorlH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 setLowTorlL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightInfoRow["SetLowTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(setLowTorlH), Convert.ToInt16(setLowTorlL));
+                        weightInfoRow["SetLowTolerance"] = DataProcessor.ToSiemensFloat(setLowTorlH, setLowTorlL);
                     }
                     else
                     {
-                        weightInfoRow["SetLowTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(setLowTorlH), Convert.ToInt16(setLowTorlL));
+                        weightInfoRow["SetLowTolerance"] = DataProcessor.ToFloat(setLowTorlH, setLowTorlL);
                     }
                     Int16 realWeighH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 realWeighL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightInfoRow["RealWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(realWeighH), Convert.ToInt16(realWeighL));
+                        weightInfoRow["RealWeight"] = DataProcessor.ToSiemensFloat(realWeighH, realWeighL);
                     }
                     else
                     {
-                        weightInfoRow["RealWeight"] = DataProcessor.ToFloat(Convert.ToInt16(realWeighH), Convert.ToInt16(realWeighL));
+                        weightInfoRow["RealWeight"] = DataProcessor.ToFloat(realWeighH, realWeighL);
                     }
                     Int16 realTorlH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 realTorlL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightInfoRow["RealTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(realTorlH), Convert.ToInt16(realTorlL));
+                        weightInfoRow["RealTolerance"] = DataProcessor.ToSiemensFloat(realTorlH, realTorlL);
                     }
                     else
                     {
-                        weightInfoRow["RealTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(realTorlH), Convert.ToInt16(realTorlL));
+                        weightInfoRow["RealTolerance"] = DataProcessor.ToFloat(realTorlH, realTorlL);
                     }
                     OriginalResult.Rows.Add(weightInfoRow);
                 }

@@ -138,51 +138,51 @@ namespace Zenrolor.Math.Feeding
                     Int16 weightL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightListRow["SetWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(weightH), Convert.ToInt16(weightL));
+                        weightListRow["SetWeight"] = DataProcessor.ToSiemensFloat(weightH, weightL);
                     }
                     else
                     {
-                        weightListRow["SetWeight"] = DataProcessor.ToFloat(Convert.ToInt16(weightH), Convert.ToInt16(weightL));
+                        weightListRow["SetWeight"] = DataProcessor.ToFloat(weightH, weightL);
                     }
                     Int16 setUpTorlH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 setUpTorlL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightListRow["SetUpTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(setUpTorlH), Convert.ToInt16(setUpTorlL));
+                        weightListRow["SetUpTolerance"] = DataProcessor.ToSiemensFloat(setUpTorlH, setUpTorlL);
                     }
                     else
                     {
-                        weightListRow["SetUpTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(setUpTorlH), Convert.ToInt16(setUpTorlL));
+                        weightListRow["SetUpTolerance"] = DataProcessor.ToFloat(setUpTorlH, setUpTorlL);
                     }
                     Int16 setLowTorlH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 setLowTorlL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightListRow["SetLowTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(setLowTorlH), Convert.ToInt16(setLowTorlL));
+                        weightListRow["SetLowTolerance"] = DataProcessor.ToSiemensFloat(setLowTorlH, setLowTorlL);
                     }
                     else
                     {
-                        weightListRow["SetLowTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(setLowTorlH), Convert.ToInt16(setLowTorlL));
+                        weightListRow["SetLowTolerance"] = DataProcessor.ToFloat(setLowTorlH, setLowTorlL);
                     }
                     Int16 realWeighH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 realWeighL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightListRow["RealWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(realWeighH), Convert.ToInt16(realWeighL));
+                        weightListRow["RealWeight"] = DataProcessor.ToSiemensFloat(realWeighH, realWeighL);
                     }
                     else
                     {
-                        weightListRow["RealWeight"] = DataProcessor.ToFloat(Convert.ToInt16(realWeighH), Convert.ToInt16(realWeighL));
+                        weightListRow["RealWeight"] = DataProcessor.ToFloat(realWeighH, realWeighL);
                     }
                     Int16 realTorlH = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     Int16 realTorlL = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        weightListRow["RealTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(realTorlH), Convert.ToInt16(realTorlL));
+                        weightListRow["RealTolerance"] = DataProcessor.ToSiemensFloat(realTorlH, realTorlL);
                     }
                     else
                     {
-                        weightListRow["RealTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(realTorlH), Convert.ToInt16(realTorlL));
+                        weightListRow["RealTolerance"] = DataProcessor.ToFloat(realTorlH, realTorlL);
                     }
                     weightListRow["OPMode"] = intBuff[(intBuffIndex - 1) * StepLength + j++];
                     weightListRow["MaterialType"] = intBuff[(intBuffIndex - 1) * StepLength + j++];
