@@ -101,59 +101,59 @@ namespace Zenrolor.Math.Feeding
                     si += subData.Length;
                     row["MaterialName"] = DataProcessor.ToString(subData);
 
-                    int constWord1 = destData[(i - 1) * StepLength + si++];
-                    int constWord2 = destData[(i - 1) * StepLength + si++];
+                    Int16 weightH = destData[(i - 1) * StepLength + si++];
+                    Int16 weightL = destData[(i - 1) * StepLength + si++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        row["SetWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord1), Convert.ToInt16(constWord2));
+                        row["SetWeight"] = DataProcessor.ToSiemensFloat(weightH, weightL);
                     }
                     else
                     {
-                        row["SetWeight"] = DataProcessor.ToFloat(Convert.ToInt16(constWord1), Convert.ToInt16(constWord2));
+                        row["SetWeight"] = DataProcessor.ToFloat(weightH, weightL);
                     }
 
-                    int constWord3 = destData[(i - 1) * StepLength + si++];
-                    int constWord4 = destData[(i - 1) * StepLength + si++];
+                    Int16 setUpTorlH = destData[(i - 1) * StepLength + si++];
+                    Int16 setUpTorlL = destData[(i - 1) * StepLength + si++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        row["SetUpTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord3), Convert.ToInt16(constWord4));
+                        row["SetUpTolerance"] = DataProcessor.ToSiemensFloat(setUpTorlH, setUpTorlL);
                     }
                     else
                     {
-                        row["SetUpTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(constWord3), Convert.ToInt16(constWord4));
+                        row["SetUpTolerance"] = DataProcessor.ToFloat(setUpTorlH, setUpTorlL);
                     }
 
-                    int constWord5 = destData[(i - 1) * StepLength + si++];
-                    int constWord6 = destData[(i - 1) * StepLength + si++];
+                    Int16 setLowTorlH = destData[(i - 1) * StepLength + si++];
+                    Int16 setLowTorlL = destData[(i - 1) * StepLength + si++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        row["SetLowTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord5), Convert.ToInt16(constWord6));
+                        row["SetLowTolerance"] = DataProcessor.ToSiemensFloat(setLowTorlH, setLowTorlL);
                     }
                     else
                     {
-                        row["SetLowTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(constWord5), Convert.ToInt16(constWord6));
+                        row["SetLowTolerance"] = DataProcessor.ToFloat(setLowTorlH, setLowTorlL);
                     }
 
-                    int constWord7 = destData[(i - 1) * StepLength + si++];
-                    int constWord8 = destData[(i - 1) * StepLength + si++];
+                    Int16 realWeighH = destData[(i - 1) * StepLength + si++];
+                    Int16 realWeighL = destData[(i - 1) * StepLength + si++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        row["RealWeight"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord7), Convert.ToInt16(constWord8));
+                        row["RealWeight"] = DataProcessor.ToSiemensFloat(realWeighH, realWeighL);
                     }
                     else
                     {
-                        row["RealWeight"] = DataProcessor.ToFloat(Convert.ToInt16(constWord7), Convert.ToInt16(constWord8));
+                        row["RealWeight"] = DataProcessor.ToFloat(realWeighH, realWeighL);
                     }
 
-                    int constWord9 = destData[(i - 1) * StepLength + si++];
-                    int constWord10 = destData[(i - 1) * StepLength + si++];
+                    Int16 realTorlH = destData[(i - 1) * StepLength + si++];
+                    Int16 realTorlL = destData[(i - 1) * StepLength + si++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        row["RealTolerance"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(constWord9), Convert.ToInt16(constWord10));
+                        row["RealTolerance"] = DataProcessor.ToSiemensFloat(realTorlH, realTorlL);
                     }
                     else
                     {
-                        row["RealTolerance"] = DataProcessor.ToFloat(Convert.ToInt16(constWord9), Convert.ToInt16(constWord10));
+                        row["RealTolerance"] = DataProcessor.ToFloat(realTorlH, realTorlL);
                     }
                     OriginalResult.Rows.Add(row);
                 }
