@@ -82,13 +82,13 @@ namespace Zenrolor.Math.Feeding
             int curStepNum = -1;
             if (!int.TryParse(parameters[0], out curStepNum))
             {
-                int[] iArrTmp = null;
-                if (!Zenrolor.Equips.Factory.Instance.Read(parameters[0], ref iArrTmp))
+                int[] stepNum = null;
+                if (!Factory.Instance.Read(parameters[0], ref stepNum))
                 {
                     LoggingService<MixStepDataTable>.Error(string.Format("密炼步骤函数Feeding_MixStepDataTable执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
                     return DataProcessor.FormatDataTable(MixStepDataTable.OriginalResult,noFormatColumns,3);
                 }
-                curStepNum = iArrTmp[0];
+                curStepNum = stepNum[0];
             }
             if (curStepNum == MixStepDataTable.OriginalStepNum)
             {
@@ -118,24 +118,24 @@ namespace Zenrolor.Math.Feeding
 
                 for (int index = 1; index <= st16Values.Length / StepLength; index++)
                 {
-                    int oldPlcStepNum = 0;
+                    int wordIndex = 0;
                     DataRow row = MixStepDataTable.OriginalResult.NewRow();
-                    int constCodeHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int constCodeLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int constCodeValue = 0;
+                    int mixTermAddressHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixTermAddressLow = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixTermAddressValue = 0;
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        constCodeValue = DataProcessor.ToSiemensInt32(System.Convert.ToInt16(constCodeHigh), System.Convert.ToInt16(constCodeLow));
+                        mixTermAddressValue = DataProcessor.ToSiemensInt32(System.Convert.ToInt16(mixTermAddressHigh), System.Convert.ToInt16(mixTermAddressLow));
                     }
                     else
                     {
-                        constCodeValue = DataProcessor.ToInt32(System.Convert.ToInt16(constCodeHigh), System.Convert.ToInt16(constCodeLow));
+                        mixTermAddressValue = DataProcessor.ToInt32(System.Convert.ToInt16(mixTermAddressHigh), System.Convert.ToInt16(mixTermAddressLow));
                     } 
-                    row["TermShowName"] = GetMixTermShowName(constCodeValue);
-                    row["MixTime"] = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    row["MixTimeLimit"] = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixTempHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixTempLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    row["TermShowName"] = GetMixTermShowName(mixTermAddressValue);
+                    row["MixTime"] = st16Values[(index - 1) * StepLength + wordIndex++];
+                    row["MixTimeLimit"] = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixTempHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixTempLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixTemp"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixTempHigh), Convert.ToInt16(mixTempLow));
@@ -144,8 +144,8 @@ namespace Zenrolor.Math.Feeding
                     {
                         row["MixTemp"] = DataProcessor.ToFloat(Convert.ToInt16(mixTempHigh), Convert.ToInt16(mixTempLow));
                     }
-                    int mixTempLimitHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixTempLimitLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    int mixTempLimitHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixTempLimitLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixTempLimit"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixTempLimitHigh), Convert.ToInt16(mixTempLimitLow));
@@ -154,8 +154,8 @@ namespace Zenrolor.Math.Feeding
                     {
                         row["MixTempLimit"] = DataProcessor.ToFloat(Convert.ToInt16(mixTempLimitHigh), Convert.ToInt16(mixTempLimitLow));
                     }
-                    int mixEnergyHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixEnergyLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    int mixEnergyHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixEnergyLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixEnergy"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixEnergyHigh), Convert.ToInt16(mixEnergyLow));
@@ -164,8 +164,8 @@ namespace Zenrolor.Math.Feeding
                     {
                         row["MixEnergy"] = DataProcessor.ToFloat(Convert.ToInt16(mixEnergyHigh), Convert.ToInt16(mixEnergyLow));
                     }
-                    int mixEnergyLimitHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixEnergyLimitLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    int mixEnergyLimitHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixEnergyLimitLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixEnergyLimit"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixEnergyLimitHigh), Convert.ToInt16(mixEnergyLimitLow));
@@ -174,10 +174,10 @@ namespace Zenrolor.Math.Feeding
                     {
                         row["MixEnergyLimit"] = DataProcessor.ToFloat(Convert.ToInt16(mixEnergyLimitHigh), Convert.ToInt16(mixEnergyLimitLow));
                     }
-                    row["MixPower"] = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    row["MixPowerLimit"] = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixActionAddressHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixActionAddressLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    row["MixPower"] = st16Values[(index - 1) * StepLength + wordIndex++];
+                    row["MixPowerLimit"] = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixActionAddressHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixActionAddressLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     int mixActionAddressValue = 0;
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
@@ -189,8 +189,8 @@ namespace Zenrolor.Math.Feeding
                     } 
 
                     row["ActionShowName"] = GetMixActionShowName(mixActionAddressValue);
-                    int mixPressHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixPressLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    int mixPressHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixPressLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixPress"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixPressHigh), Convert.ToInt16(mixPressLow));
@@ -199,8 +199,8 @@ namespace Zenrolor.Math.Feeding
                     {
                         row["MixPress"] = DataProcessor.ToFloat(Convert.ToInt16(mixPressHigh), Convert.ToInt16(mixPressLow));
                     }
-                    int mixSpeedHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixSpeedLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    int mixSpeedHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixSpeedLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixSpeed"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixSpeedHigh), Convert.ToInt16(mixSpeedLow));
@@ -209,8 +209,8 @@ namespace Zenrolor.Math.Feeding
                     {
                         row["MixSpeed"] = DataProcessor.ToFloat(Convert.ToInt16(mixSpeedHigh), Convert.ToInt16(mixSpeedLow));
                     }
-                    int mixRollerGapHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixRollerGapLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    int mixRollerGapHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixRollerGapLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixRollerGap"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixRollerGapHigh), Convert.ToInt16(mixRollerGapLow));
@@ -219,8 +219,8 @@ namespace Zenrolor.Math.Feeding
                     {
                         row["MixRollerGap"] = DataProcessor.ToFloat(Convert.ToInt16(mixRollerGapHigh), Convert.ToInt16(mixRollerGapLow));
                     }
-                    int mixRamPositionHigh = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
-                    int mixRamPositionLow = st16Values[(index - 1) * StepLength + oldPlcStepNum++];
+                    int mixRamPositionHigh = st16Values[(index - 1) * StepLength + wordIndex++];
+                    int mixRamPositionLow = st16Values[(index - 1) * StepLength + wordIndex++];
                     if (equipBrand.Equals("Siemens", StringComparison.CurrentCultureIgnoreCase))
                     {
                         row["MixRamPosition"] = DataProcessor.ToSiemensFloat(Convert.ToInt16(mixRamPositionHigh), Convert.ToInt16(mixRamPositionLow));
@@ -274,7 +274,7 @@ namespace Zenrolor.Math.Feeding
         private void CacheMixTerm()
         {
             CacheFactory.Instance.ClearByKey(this.MixTermCacheKey);
-            Dictionary<int, DataRow> _dt = new Dictionary<int, DataRow>();
+            Dictionary<int, DataRow> termList = new Dictionary<int, DataRow>();
 
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Conn_TmpData);
             if (dbHelper == null)
@@ -286,14 +286,14 @@ namespace Zenrolor.Math.Feeding
             DataTable dt = dbHelper.GetDataTableBySql(sql);
             if (dt != null)
             {
-                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixTermCacheKey, _dt);
+                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixTermCacheKey, termList);
             }
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow r in dt.Rows)
                 {
                     int addr = r.RowValue<int>("TermAddress", 0);
-                    _dt.Add(addr, r);
+                    termList.Add(addr, r);
                 }
             }
         }
@@ -310,18 +310,18 @@ namespace Zenrolor.Math.Feeding
                 CacheMixTerm();
             }
 
-            Dictionary<int, DataRow> _dt = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixTermCacheKey);
-            if (_dt == null)
+            Dictionary<int, DataRow> termList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixTermCacheKey);
+            if (termList == null)
             {
                 return string.Empty;
             }
 
-            if (!_dt.ContainsKey(termAddress))
+            if (!termList.ContainsKey(termAddress))
             {
                 return string.Empty;
             }
 
-            DataRow dr = _dt[termAddress];
+            DataRow dr = termList[termAddress];
             //当PLC密炼条件在缓存中时，使用地址所对应的别名
             string newValue = dr.RowValue<string>("TermCode", string.Empty);
             return newValue;
@@ -338,17 +338,17 @@ namespace Zenrolor.Math.Feeding
             {
                 CacheMixTerm();
             }
-            Dictionary<int, DataRow> _dt = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixTermCacheKey);
-            if (_dt == null)
+            Dictionary<int, DataRow> termList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixTermCacheKey);
+            if (termList == null)
             {
                 return string.Empty;
             }
-            if (!_dt.ContainsKey(termAddress))
+            if (!termList.ContainsKey(termAddress))
             {
                 return string.Empty;
             }
 
-            DataRow dr = _dt[termAddress];
+            DataRow dr = termList[termAddress];
             //当PLC密炼条件在缓存中时，使用地址所对应的别名
             string newValue = dr.RowValue<string>("showName", string.Empty);
             return newValue;
@@ -361,7 +361,7 @@ namespace Zenrolor.Math.Feeding
         private void CacheMixAction()
         {
             CacheFactory.Instance.ClearByKey(this.MixActionCacheKey);
-            Dictionary<int, DataRow> _dt = new Dictionary<int, DataRow>();
+            Dictionary<int, DataRow> actionList = new Dictionary<int, DataRow>();
 
             Zenrolor.Codd.Session.DbHelper dbHelper = DataSourceFactory.Instance.GetDbHelper(DataSourceFactory.MCDbType.Conn_TmpData);
             if (dbHelper == null)
@@ -373,14 +373,14 @@ namespace Zenrolor.Math.Feeding
             DataTable dt = dbHelper.GetDataTableBySql(sql);
             if (dt != null)
             {
-                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixActionCacheKey, _dt);
+                CacheFactory.Instance.Cache<Dictionary<int, DataRow>>(this.MixActionCacheKey, actionList);
             }
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow r in dt.Rows)
                 {
                     int addr = r.RowValue<int>("ActionAddress", 0);
-                    _dt.Add(addr, r);
+                    actionList.Add(addr, r);
                 }
             }
         }
@@ -397,18 +397,18 @@ namespace Zenrolor.Math.Feeding
                 CacheMixAction();
             }
 
-            Dictionary<int, DataRow> _dt = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixActionCacheKey);
-            if (_dt == null)
+            Dictionary<int, DataRow> actionList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixActionCacheKey);
+            if (actionList == null)
             {
                 return string.Empty;
             }
 
-            if (!_dt.ContainsKey(actionAddress))
+            if (!actionList.ContainsKey(actionAddress))
             {
                 return string.Empty;
             }
 
-            DataRow dr = _dt[actionAddress];
+            DataRow dr = actionList[actionAddress];
             //当PLC密炼动作在缓存中时，使用地址所对应的别名
             string newValue = dr.RowValue<string>("ActionCode", string.Empty);
             return newValue;
@@ -425,17 +425,17 @@ namespace Zenrolor.Math.Feeding
             {
                 CacheMixAction();
             }
-            Dictionary<int, DataRow> _dt = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixActionCacheKey);
-            if (_dt == null)
+            Dictionary<int, DataRow> actionList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(this.MixActionCacheKey);
+            if (actionList == null)
             {
                 return string.Empty;
             }
-            if (!_dt.ContainsKey(actionAddress))
+            if (!actionList.ContainsKey(actionAddress))
             {
                 return string.Empty;
             }
 
-            DataRow dr = _dt[actionAddress];
+            DataRow dr = actionList[actionAddress];
             //当PLC密炼动作在缓存中时，使用地址所对应的别名
             string newValue = dr.RowValue<string>("showName", string.Empty);
             return newValue;
