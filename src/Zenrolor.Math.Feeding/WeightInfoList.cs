@@ -67,18 +67,17 @@ namespace Zenrolor.Math.Feeding
             {
                 return NullResult;
             }
-            DataTable _WeightInfoList = new DataTable();
-            string xmlString = buff[0].ToString();
+            DataTable weightInfoTable = new DataTable();
             try
             {
-                _WeightInfoList = DeserializeObject<DataTable>(xmlString);
+                weightInfoTable = DeserializeObject<DataTable>(weightInfoList);
             }
             catch (Exception ex)
             {
                 LoggingService<WeightInfoList>.Error("称量信息列表函数异常：" + ex.Message, ex);
             }
 
-            return _WeightInfoList;
+            return weightInfoTable;
         }
 
         private T DeserializeObject<T>(string xmlString)
