@@ -204,11 +204,11 @@ namespace Zenrolor.Math.Feeding
         {
             if (!CacheFactory.Instance.ContainsKey(MixActionCacheKey))
                 CacheMixAction();
-            Dictionary<int, DataRow> termList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(MixActionCacheKey);
-            if (termList == null) return string.Empty;
-            if (!termList.ContainsKey(actionAddress)) return string.Empty;
-            DataRow termRow = termList[actionAddress];
-            string result = DataProcessor.RowValue(termRow, "ActionCode", string.Empty);
+            Dictionary<int, DataRow> actionList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(MixActionCacheKey);
+            if (actionList == null) return string.Empty;
+            if (!actionList.ContainsKey(actionAddress)) return string.Empty;
+            DataRow actionRow = actionList[actionAddress];
+            string result = DataProcessor.RowValue(actionRow, "ActionCode", string.Empty);
             return result;
         }
 
@@ -216,11 +216,11 @@ namespace Zenrolor.Math.Feeding
         {
             if (!CacheFactory.Instance.ContainsKey(MixActionCacheKey))
                 CacheMixAction();
-            Dictionary<int, DataRow> termList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(MixActionCacheKey);
-            if (termList == null) return string.Empty;
-            if (!termList.ContainsKey(actionAddress)) return string.Empty;
-            DataRow termRow = termList[actionAddress];
-            string result = DataProcessor.RowValue(termRow, "showName", string.Empty);
+            Dictionary<int, DataRow> actionList = CacheFactory.Instance.Get<Dictionary<int, DataRow>>(MixActionCacheKey);
+            if (actionList == null) return string.Empty;
+            if (!actionList.ContainsKey(actionAddress)) return string.Empty;
+            DataRow actionRow = actionList[actionAddress];
+            string result = DataProcessor.RowValue(actionRow, "showName", string.Empty);
             return result;
         }
 
