@@ -232,7 +232,7 @@ namespace Zenrolor.Math.Feeding
                     MixStepDataTable.OriginalResult.Rows.Add(row);
                 }
 
-                if (curStepNum >= 1)
+                if (curStepNum >= 1 && curStepNum < (st16Values.Length / StepLength) - 1)
                 {
                     DataRow nextRow = OriginalResult.NewRow();
                     nextRow.ItemArray = OriginalResult.Rows[(st16Values.Length / StepLength) - 2].ItemArray;

@@ -73,9 +73,11 @@ namespace Zenrolor.Math.Feeding
             {
                 int[] stepNum = null;
                 if (!Factory.Instance.Read(parameters[0], ref stepNum))
+                {
+                    LoggingService<WeightList>.Error(string.Format("密炼步骤函数Feeding_MixStepList执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
                     return OriginalResult;
+                }
                 currentStep = stepNum[0];
-                LoggingService<WeightList>.Error(string.Format("密炼步骤函数Feeding_MixStepList执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
             }
             if (currentStep == OriginalStepNum) return OriginalResult;
 

@@ -67,9 +67,11 @@ namespace Zenrolor.Math.Feeding
             {
                 int[] stepNum = null;
                 if (!Factory.Instance.Read(parameters[0], ref stepNum))
+                {
+                    LoggingService<WeightDataTable>.Error(string.Format("称量列表函数Feeding_WeightDataTable执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
                     return DataProcessor.FormatDataTable(OriginalResult, noFormatColumns, 3);
+                }
                 currentStep = stepNum[0];
-                LoggingService<WeightDataTable>.Error(string.Format("称量列表函数Feeding_WeightDataTable执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
             }
             if (currentStep == OriginalStepNum)
                 return DataProcessor.FormatDataTable(OriginalResult, noFormatColumns, 3);
@@ -158,7 +160,7 @@ namespace Zenrolor.Math.Feeding
                     OriginalResult.Rows.Add(row);
                 }
                 // 组织串料列表
-                if (currentStep >= 1)
+                if (currentStep >= 1 && currentStep < destData.Length / StepLength)
                 {
                     DataRow newRow = OriginalResult.NewRow();
                     newRow.ItemArray = OriginalResult.Rows[destData.Length / StepLength - 1].ItemArray;

@@ -77,10 +77,10 @@ namespace Zenrolor.Math.Feeding
                 int[] values = null;
                 if (!Factory.Instance.Read(parameters[0], ref values))
                 {
+                    LoggingService<WeightInfo>.Error(string.Format("称量列表函数Feeding_WeightInfo执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
                     return OriginalResult;
                 }
                 stepNum = values[0];
-                LoggingService<WeightInfo>.Error(string.Format("称量列表函数Feeding_WeightInfo执行异常：从PLC获取当前步骤[{0}]失败!", parameters[0]));
             }
             if (stepNum == OriginalStepNum)
             {

@@ -316,6 +316,31 @@ namespace Zenrolor.Math.Feeding.Tests
         [Theory]
         [InlineData("Feeding_MixStepList", 15)]
         [InlineData("Feeding_WeightDataTable", 40)]
+        [InlineData("Feeding_WeightInfo", 40)]
+        [InlineData("Feeding_WeightList", 40)]
+        public void Step_ReadFromThePlc_LogsAFailureOnlyWhenTheReadFails(string name, int rowLength)
+        {
+            Factory.Instance.AllEquips["Plc"] = new BaseEquip();
+            Factory.Instance.AllEquips["Plc"].Data["Step"] = new[] { int.Parse(NewStep()) };
+            TextWriter error = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                Run(name, "Siemens", Row(rowLength), "Plc.Step");
+                Run(name, "Siemens", Row(rowLength), "Plc.NoSuchStep");
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            Assert.DoesNotContain("[Plc.Step]", log.ToString());
+            Assert.Contains("[Plc.NoSuchStep]", log.ToString());
+        }
+
+        [Theory]
+        [InlineData("Feeding_MixStepList", 15)]
+        [InlineData("Feeding_WeightDataTable", 40)]
         [InlineData("Feeding_MixStepDataTable", 24)]
         [InlineData("Feeding_WeightInfo", 40)]
         [InlineData("Feeding_WeightList", 40)]
@@ -364,10 +389,15 @@ namespace Zenrolor.Math.Feeding.Tests
             object[] weights = Rows(Row(40, 1, Text("A")), Row(40, 1, Text("B")), Row(40, 1, Text("C")), Row(40, 1, Text("Live")));
             DataTable weightTable = (DataTable)Run("Feeding_WeightDataTable", "Siemens", weights, "2");
             Assert.Equal(new[] { "A", "Live", "C" }, Column(weightTable, "MaterialName"));
+            // At the last step the live row already stands in its place: no row is lost.
+            weightTable = (DataTable)Run("Feeding_WeightDataTable", "Siemens", weights, "4");
+            Assert.Equal(new[] { "A", "B", "C", "Live" }, Column(weightTable, "MaterialName"));
 
             object[] steps = Rows(MixStep(3, 1, 0, 5), MixStep(3, 2, 0, 5), MixStep(3, 3, 0, 5), MixStep(3, 4, 0, 5), MixStep(3, 5, 0, 5));
             DataTable stepTable = (DataTable)Run("Feeding_MixStepDataTable", "Siemens", steps, "1");
             Assert.Equal(new[] { "4", "5", "3" }, Column(stepTable, "MixTime"));
+            stepTable = (DataTable)Run("Feeding_MixStepDataTable", "Siemens", steps, "5");
+            Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Column(stepTable, "MixTime"));
         }
     }
 }
